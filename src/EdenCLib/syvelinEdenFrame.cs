@@ -121,7 +121,7 @@ namespace eve
         public void SetAsData(byte[] pData)
         {
             adjust_buffer(SYVELIN_EDEN_FRAM_HEADER_SIZE + (UInt32)(pData.Length));
-            SetTypeValue((byte)(syvelinEValue.Data));
+            SetTypeValue((byte)(syvelinEValue.BinaryData));
             Buffer.BlockCopy(pData, 0, m_pBuffer, (int)SYVELIN_EDEN_FRAM_HEADER_SIZE, pData.Length);
             m_pBuffer[8] = SYVELIN_EDEN_FRAME_GET_CHK(m_pBuffer);
         }
@@ -238,7 +238,7 @@ namespace eve
             UTF8Encoding utf8 = new UTF8Encoding();
             byte[] bytes = utf8.GetBytes(str + "\0");//need add a '\0'
             adjust_buffer((UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + bytes.Length));
-            SetTypeValue((byte)(syvelinEValue.String));
+            SetTypeValue((byte)(syvelinEValue.CharString));
             Buffer.BlockCopy(bytes, 0, m_pBuffer, (int)SYVELIN_EDEN_FRAM_HEADER_SIZE, bytes.Length);
             m_pBuffer[8] = SYVELIN_EDEN_FRAME_GET_CHK(m_pBuffer);
         }
@@ -249,7 +249,7 @@ namespace eve
 
             switch (GetTypeValue())
             {
-                case (byte)(syvelinEValue.String):
+                case (byte)(syvelinEValue.CharString):
                     this.SetAsString(val.ToString());
                     break;
                 case (byte)(syvelinEValue.Bool):
@@ -285,7 +285,7 @@ namespace eve
                 case (byte)(syvelinEValue.UShort):
                     this.SetAsUShort((UInt16)val);
                     break;
-                case (byte)(syvelinEValue.Data):
+                case (byte)(syvelinEValue.BinaryData):
                     if (val is byte[])
                         this.SetAsData((byte[])val);
                     else
@@ -342,7 +342,7 @@ namespace eve
         public UInt32 GetDataSize() { return (m_pBuffer.Length > 9) ? SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]) : (UInt32)(4); }
         public UInt32[] GetDataAsUInt32Array()
         {
-            if (GetTypeValue() == (byte)(syvelinEValue.Data))
+            if (GetTypeValue() == (byte)(syvelinEValue.BinaryData))
             {
                 UInt32 size = GetDataSize();
                 UInt32[] results = new UInt32[size / 4];
@@ -367,7 +367,7 @@ namespace eve
 
             switch (GetTypeValue())
             {
-                case (byte)(syvelinEValue.String):
+                case (byte)(syvelinEValue.CharString):
                     str = Encoding.UTF8.GetString(m_pBuffer, 9, (int)(m_pBuffer.Length - 9)).Replace("\0", string.Empty);
                     break;
                 case (byte)(syvelinEValue.Bool):
@@ -403,7 +403,7 @@ namespace eve
                 case (byte)(syvelinEValue.UShort):
                     str = GetAsUShort().ToString();
                     break;
-                case (byte)(syvelinEValue.Data):
+                case (byte)(syvelinEValue.BinaryData):
                     {
                         str = string.Empty;
                         UInt32 size = GetDataSize();
@@ -423,7 +423,7 @@ namespace eve
 
             switch (GetTypeValue())
             {
-                case (byte)(syvelinEValue.String):
+                case (byte)(syvelinEValue.CharString):
                     obj = Encoding.UTF8.GetString(m_pBuffer, 9, (int)(m_pBuffer.Length - 9 - 1)).Replace("\0", string.Empty);
                     break;
                 case (byte)(syvelinEValue.Bool):
@@ -459,7 +459,7 @@ namespace eve
                 case (byte)(syvelinEValue.UShort):
                     obj = GetAsUShort();
                     break;
-                case (byte)(syvelinEValue.Data):
+                case (byte)(syvelinEValue.BinaryData):
                     {
                         UInt32 size = GetDataSize();
                         byte[] ret = new byte[size];

@@ -492,7 +492,7 @@ namespace eve
                
                 m_oUploadConfiguration.iError = 0;
                 m_oUploadConfiguration.strError = String.Empty;
-                m_oUploadConfiguration.ulFileSourceSize = 0;
+                m_oUploadConfiguration.ulFileSourceSize = (ulong)fs.Length;
                 m_oUploadConfiguration.ulOffset = 0;
                 m_oUploadConfiguration.ulBlockSize = (ulong)blockSize;
                 m_oUploadConfiguration.fPercentage = 0;
@@ -700,7 +700,7 @@ namespace eve
         }
         private void command_OnConnection(syvelinEdenTcpClient oClient, syvelinEdenTcpClient.EConnectionState state, String msg)
         {
-            if (state != syvelinEdenTcpClient.EConnectionState.Authenticated && state != syvelinEdenTcpClient.EConnectionState.InvalidData)
+            if (state != syvelinEdenTcpClient.EConnectionState.OK && state != syvelinEdenTcpClient.EConnectionState.InvalidData)
             {
                 m_status &= ~2u;
             }
@@ -723,8 +723,95 @@ namespace eve
         }
         private bool update_upload_configuration(ref syvelinEdenFrame oFrame, out bool o_bInterpretFrame)
         {
-            o_bInterpretFrame = false;
-            return true;
+            o_bInterpretFrame = true;
+            bool bRv = false;
+            if (oFrame.GetFrameScope() != 2)
+            {
+                o_bInterpretFrame = false;
+                return bRv;
+            }
+            switch(oFrame.GetParameterID())
+            {
+                case 1010012:
+                {
+                    m_oUploadConfiguration.strError = "Get max size of server db";
+                    QueryDbMaxSize();
+                    break;
+                }
+                case 1010008:
+                {
+                    m_oUploadConfiguration.ulServerMaxDbBytes = oFrame.GetAsULong();
+                    if (m_oUploadConfiguration.ulFileSourceSize > m_oUploadConfiguration.ulServerMaxDbBytes)
+                    {
+                        m_oUploadConfiguration.iError = 1;
+                        m_oUploadConfiguration.strError = "File is bigger than the server max db size";
+                        bRv = true;
+                        break;
+                    }
+                    m_oUploadConfiguration.strError = "Create file " + m_oUploadConfiguration.strServerDbFile;
+                    QueryFileCreate(m_oUploadConfiguration.strServerDbFile);
+                    break;
+                }
+                case 1010013:
+                case 1010014:
+                {
+                    if (oFrame.GetAsUChar() != 0)
+                    {
+                        m_oUploadConfiguration.iError = 1;
+                        m_oUploadConfiguration.strError = "Can not write " + m_oUploadConfiguration.strServerDbFile;
+                        bRv = true;
+                        break;
+                    }
+                    ulong ulBlock = Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
+                    if (oFrame.GetParameterID() == 1010014)
+                    {
+                        m_oUploadConfiguration.ulOffset += ulBlock;
+                        m_oUploadConfiguration.fPercentage = ((float)m_oUploadConfiguration.ulOffset) / ((float)m_oUploadConfiguration.ulFileSourceSize);
+                        ulBlock = Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
+                    }
+                    if (ulBlock > 0)
+                    {
+                        m_oUploadConfiguration.strError = "Upload Data";
+                        QueryFileAppendData(m_oUploadConfiguration.strServerDbFile, m_oUploadConfiguration.strFileSource, (int)m_oUploadConfiguration.ulOffset, (int)ulBlock);
+                    }
+                    else
+                    {
+                        m_oUploadConfiguration.strError = "Get Server MD5";
+                        QueryFileMd5(m_oUploadConfiguration.strServerDbFile);
+                    }
+                    break;
+                }
+                case 1010015:
+                {
+                    m_oUploadConfiguration.strServerMd5 = oFrame.GetAsString().ToLower();
+                    if (m_oUploadConfiguration.strServerMd5 == m_oUploadConfiguration.strClientMd5)
+                    {
+                        m_oUploadConfiguration.strError = "Change server db";
+                        QueryDbChange(m_oUploadConfiguration.strServerMd5, m_oUploadConfiguration.strServerDbFile);
+                    }
+                    else
+                    {
+                        m_oUploadConfiguration.iError = 1;
+                        m_oUploadConfiguration.strError = "Md5 do not match";
+                        bRv = true;
+                    }
+                    break;
+                }
+                case 1010016:
+                {
+                    bRv = true;
+                    m_oUploadConfiguration.strError = "Upload End";
+                    if (oFrame.GetAsUChar() != 0)
+                    {
+                        m_oUploadConfiguration.iError = 1;
+                        m_oUploadConfiguration.strError = "Server can not change db";
+                    }
+                    break;
+                }
+                default:
+                {o_bInterpretFrame = false; break;}
+            }
+            return bRv;
         }
         private bool update_download_configuration(ref syvelinEdenFrame oFrame, out bool o_bInterpretFrame)
         {

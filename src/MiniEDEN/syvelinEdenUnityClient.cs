@@ -85,10 +85,10 @@ public class syvelinEdenUnityClient : MonoBehaviour
                     break;
                 }
             }
-            oEvent = m_oDriver.GetNextEvent();
             iMessages++;
             if (iMessages >= MaxMessagePerUpdate)
             {break;}
+            oEvent = m_oDriver.GetNextEvent();
         }
     }
 	private void OnApplicationQuit()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.IO;
 
-using eve.protocol;
 using eve;
 using System.Xml;
 

@@ -126,6 +126,26 @@ public partial class syvelinScrollable : MonoBehaviour {
 		}
 	}
 	
+	bool computeBoundsIntersections (out Vector3 lower,out Vector3 higher)
+	{
+		Bounds bounds=Range.bounds;
+		
+		lower=transform.position;
+		
+		if (!LockX)
+			lower.x=Mathf.Clamp (lower.x,bounds.min.x,bounds.max.x);
+		
+		if (!LockY)
+			lower.y=Mathf.Clamp (lower.y,bounds.min.y,bounds.max.y);
+		
+		if (!LockZ)
+			lower.z=Mathf.Clamp (lower.z,bounds.min.z,bounds.max.z);
+		
+		higher=transform.position-lower;
+		
+		return (higher!=Vector3.zero);
+	}
+	
 	bool computeDrag ( ref syvelinSelectionManager.SelectionData oData,out Vector3 o_position)
 	{
 		o_position=transform.position;

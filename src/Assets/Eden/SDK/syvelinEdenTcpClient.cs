@@ -324,11 +324,11 @@ namespace eve
             }
 
             uint uParameterID = (bMonitor)
-                ? (uint)syvelinEdenFrame.EReservedParameters.AUTHENTICATION_MONITOR
-                : (uint)syvelinEdenFrame.EReservedParameters.AUTHENTICATION_COMMAND;
+                ? (uint)syvelinEEdenSystemParameters.Monitor
+                : (uint)syvelinEEdenSystemParameters.Command;
 
             syvelinEdenFrame frame = new syvelinEdenFrame();
-            frame.SetFrameScope(syvelinEdenFrame.EFrameScope.Small);
+            frame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
             frame.SetParameterID(uParameterID);
 
             UTF8Encoding utf8 = new UTF8Encoding();
@@ -350,11 +350,11 @@ namespace eve
 
 
             if ((in_frame.GetParameterID() == frame.GetParameterID())
-             && (in_frame.GetTypeValue() == (uint)syvelinIEdenFrame.EType.DATA_BYTES))
+             && (in_frame.GetTypeValue() == (uint)syvelinEValue.BinaryData))
             {
                 switch (in_frame.GetBufferPtr()[in_frame.GetDataPtrIndex()])
                 {
-                    case (byte)ERequestResponse.OK:
+                    case (byte)EConnectionState.OK:
                         m_uid = BitConverter.ToUInt32(
                             in_frame.GetBufferPtr(),
                             (int)(in_frame.GetDataPtrIndex() + 1)
@@ -364,7 +364,7 @@ namespace eve
                             m_onAuthenticationResponseCallBack(this, EConnectionState.OK, "Authentication success");
 
                         if (in_frame.GetParameterID() ==
-                            (uint)syvelinEdenFrame.EReservedParameters.AUTHENTICATION_MONITOR)
+                            (uint)syvelinEEdenSystemParameters.Monitor)
                         {
                             start_monitor();
                         }
@@ -375,7 +375,7 @@ namespace eve
 
 
                         break;
-                    case (byte)ERequestResponse.MaxClientsReached:
+                    case (byte)EConnectionState.MaxClientsReached:
                         OnAuthenticationResponse(EConnectionState.MaxClientsReached, "Max Clients reached");
                         if (m_onAuthenticationResponseCallBack != null)
                             m_onAuthenticationResponseCallBack(this, EConnectionState.MaxClientsReached, "Max Clients reached");
@@ -483,7 +483,7 @@ namespace eve
 
             int ret = 0;
             int index = 0;
-            int left = (int)syvelinEdenFrame.EHeader.HEADER_SIZE;
+            int left = (int)syvelinEdenFrame.SYVELIN_EDEN_FRAM_HEADER_SIZE;
             byte[] phead = new byte[left];
 
             io_pFrame.Reset();
@@ -512,6 +512,7 @@ namespace eve
                     }
 
                     ret = stream.Read(phead, index, left);
+                    if (ret == 0) { o_error = -2; return; }
                     index += ret;
                     left -= ret;
                 } while (left != 0);
@@ -545,6 +546,7 @@ namespace eve
 
                         ret = stream.Read(io_pFrame.GetBufferPtr(),
                             (int)io_pFrame.GetDataPtrIndex() + index, left);
+                        if (ret == 0) { o_error = -2; return; }
                         index += ret;
                         left -= ret;
                     } while (left != 0);

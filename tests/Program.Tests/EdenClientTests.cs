@@ -1,0 +1,182 @@
+using System.Collections.Concurrent;
+using System.Security.Cryptography;
+using eve;
+using Xunit;
+using State = eve.syvelinEdenTcpClient.EConnectionState;
+using static EdenServerFixture;
+
+// E2, E3, E4: the SDK's own clients against the Eden server stand-in on 127.0.0.1.
+public class EdenClientTests
+{
+	// One syvelinEdenTcpClient (monitor) recording its callbacks in order.
+	sealed class Probe : IDisposable
+	{
+		public readonly syvelinEdenTcpClient Client = new syvelinEdenTcpClient();
+		public readonly ConcurrentQueue<string> Events = new ConcurrentQueue<string>();
+		public Probe( int port, string password = Password ){
+			Client.onConnectionCallBack = ( c, s, m ) => Events.Enqueue( s.ToString() );
+			Client.onAuthenticationResponseCallBack = ( c, s, m ) => Events.Enqueue( s.ToString() );
+			Client.onReadyCallBack = c => Events.Enqueue( "Ready" );
+			Client.Start( "127.0.0.1", (ushort)port, true, User, password );
+		}
+		public int Count( object what ) => Events.Count( e => e == what.ToString() );
+		public bool Wait( object what, int n = 1 ) => WaitFor( () => Count( what ) >= n );
+		public void Dispose() => Assert.True( Task.Run( () => Client.Stop() ).Wait( 15000 ), "Stop() returns" );
+	}
+
+	// One syvelinEdenTcpClientEve capturing what reaches its virtuals.
+	sealed class Eve : syvelinEdenTcpClientEve, IDisposable
+	{
+		volatile bool ready;
+		public readonly ConcurrentQueue<syvelinEdenFrame> Frames = new ConcurrentQueue<syvelinEdenFrame>();
+		public readonly ConcurrentQueue<IDownloadConfiguration> Downloads = new ConcurrentQueue<IDownloadConfiguration>();
+		public Eve( EdenServerFixture server ){
+			Start( "127.0.0.1", (ushort)server.Port, User, Password );
+			if( !WaitFor( () => ready ) ){
+				Stop();
+				Assert.Fail( "OnReady" );
+			}
+		}
+		protected override void OnReady() => ready = true;
+		protected override void OnConnection( State state, string msg ){}
+		protected override void OnAuthenticationResponse( State state, string msg ){}
+		protected override void OnMonitorFrame( ref syvelinEdenFrame oFrame ) => Frames.Enqueue( oFrame );
+		protected override void OnDownloadConfiguration( IDownloadConfiguration d ) => Downloads.Enqueue( d.Clone() );
+		public syvelinEdenFrame Frame( uint id, Func<syvelinEdenFrame, bool> match = null ){
+			syvelinEdenFrame found = null;
+			WaitFor( () => ( found = Frames.FirstOrDefault( f => f.GetParameterID() == id && ( match == null || match( f ) ) ) ) != null );
+			Assert.True( found != null, "frame " + id );
+			return found;
+		}
+		public IDownloadConfiguration DownloadEnd(){
+			Assert.True( WaitFor( () => Downloads.Any( d => d.IsEnd() ) ), "download ends" );
+			return Downloads.First( d => d.IsEnd() );
+		}
+		public void Dispose() => Assert.True( Task.Run( () => Stop() ).Wait( 15000 ), "Stop() returns" );
+	}
+
+	static string Md5( byte[] data ) => Convert.ToHexString( MD5.HashData( data ) ).ToLowerInvariant();
+
+	// E2
+	[Fact]
+	public void AuthenticationOkGivesConnectingOkReadyAndUniqueIds(){
+		using var server = new EdenServerFixture();
+		using var a = new Probe( server.Port );
+		using var b = new Probe( server.Port );
+		Assert.True( a.Wait( "Ready" ) && b.Wait( "Ready" ) );
+		Assert.Equal( new[] { "Connecting", "OK", "Ready" }, a.Events.ToArray() );
+		Assert.True( a.Client.IsReady() );
+		Assert.NotEqual( 0u, a.Client.GetUniqueID() );
+		Assert.NotEqual( a.Client.GetUniqueID(), b.Client.GetUniqueID() );
+		// .NET's TcpClient() is dual-mode, so these may read "::ffff:127.0.0.1"
+		Assert.Equal( System.Net.IPAddress.Loopback, System.Net.IPAddress.Parse( a.Client.GetLocalAddress() ).MapToIPv4() );
+		Assert.Equal( System.Net.IPAddress.Loopback, System.Net.IPAddress.Parse( a.Client.GetRemoteAddress() ).MapToIPv4() );
+	}
+
+	[Fact]
+	public void WrongPasswordGivesAuthenticationFailed(){
+		using var server = new EdenServerFixture();
+		using var a = new Probe( server.Port, "wrong" );
+		Assert.True( a.Wait( State.AuthenticationFailed ) );
+		Assert.Equal( 0, a.Count( "Ready" ) );
+	}
+
+	[Fact]
+	public void PastMaxClientsGivesMaxClientsReached(){
+		using var server = new EdenServerFixture( maxClients: 1 );
+		using var a = new Probe( server.Port );
+		Assert.True( a.Wait( "Ready" ) );
+		using var b = new Probe( server.Port );
+		Assert.True( b.Wait( State.MaxClientsReached ) );
+		Assert.Equal( 0, b.Count( "Ready" ) );
+	}
+
+	[Fact]
+	public void ClosedPortGivesConnectionCanceled(){
+		using var a = new Probe( ClosedPort() );
+		Assert.True( a.Wait( State.ConnectionCanceled ) );
+	}
+
+	[Fact]
+	public void ReconnectsAfterTheServerCloses(){
+		using var server = new EdenServerFixture();
+		using var a = new Probe( server.Port );
+		Assert.True( a.Wait( "Ready" ) );
+		server.Server.Stop();
+		Assert.True( a.Wait( State.CloseFromHost ), "CloseFromHost" );
+		server.Restart();
+		Assert.True( a.Wait( "Ready", 2 ), "ready again" );
+		Assert.True( WaitFor( () => a.Client.IsReady() ) );
+	}
+
+	// E3
+	[Fact]
+	public void RelationIsSetOnReadySoRepliesReachTheMonitor(){
+		using var server = new EdenServerFixture();
+		using var eve = new Eve( server );
+		eve.QueryParametersUID();
+		var uids = eve.Frame( 1010001 );
+		Assert.Equal( 2, uids.GetFrameScope() );
+		Assert.Equal( Sids, uids.GetDataAsUInt32Array() );
+		eve.QueryParameterValue( 1002 );
+		Assert.Equal( 0.5f, eve.Frame( 1002 ).GetAsFloat() );
+		eve.QueryParameterValue( 1003 );
+		Assert.Equal( "idle", eve.Frame( 1003 ).GetAsString() );
+	}
+
+	[Fact]
+	public void SendParameterValueReachesEveryMonitor(){
+		using var server = new EdenServerFixture();
+		using var a = new Eve( server );
+		using var b = new Eve( server );
+		a.SendParameterValue( 1001, (byte)1 );
+		Assert.Equal( 1, a.Frame( 1001 ).GetAsUChar() );
+		Assert.Equal( 1, b.Frame( 1001 ).GetAsUChar() );
+		b.QueryParameterValue( 1001 );
+		Assert.Equal( 1, b.Frame( 1001, f => f.GetFrameScope() == 2 ).GetAsUChar() );
+	}
+
+	[Fact]
+	public void BroadcastMessageReachesEveryMonitor(){
+		using var server = new EdenServerFixture();
+		using var a = new Eve( server );
+		using var b = new Eve( server );
+		a.SendBroadcastMessage( "hello", syvelinEPriorityLevel.syvelinPriorityLevel_3 );
+		const string text = "<message level=\"3\"><![CDATA[hello]]></message>";
+		Assert.Equal( text, a.Frame( 1010022 ).GetAsString() );
+		Assert.Equal( text, b.Frame( 1010022 ).GetAsString() );
+	}
+
+	// E4
+	[Fact]
+	public void DownloadConfigurationWritesTheServersDb(){
+		var db = new byte[150000];
+		new Random( 4 ).NextBytes( db );
+		using var server = new EdenServerFixture( db: db );
+		using var eve = new Eve( server );
+		string file = Path.Combine( server.Dir, "client.db" );
+		eve.QueryDownloadConfiguration( file, "" );
+		var end = eve.DownloadEnd();
+		Assert.Equal( 0, end.GetError() );
+		Assert.Equal( 1f, end.GetPercentage() );
+		Assert.Equal( (ulong)db.Length, end.GetReceivedBytes() );
+		Assert.Equal( Md5( db ), end.GetClientMd5File() );
+		Assert.Equal( db, File.ReadAllBytes( file ) );
+	}
+
+	[Fact]
+	public void DownloadConfigurationWithTheServersMd5IsSynced(){
+		var db = new byte[5000];
+		new Random( 5 ).NextBytes( db );
+		using var server = new EdenServerFixture( db: db );
+		using var eve = new Eve( server );
+		string file = Path.Combine( server.Dir, "client.db" );
+		eve.QueryDownloadConfiguration( file, Md5( db ) );
+		var end = eve.DownloadEnd();
+		Assert.Equal( 0, end.GetError() );
+		Assert.Contains( "synced", end.GetInfo() );
+		Assert.Equal( 0ul, end.GetReceivedBytes() );
+		Assert.False( File.Exists( file ) );
+		Assert.DoesNotContain( eve.Frames, f => f.GetParameterID() == 1010006 && f.GetTypeValue() == (byte)syvelinEValue.BinaryData );
+	}
+}
