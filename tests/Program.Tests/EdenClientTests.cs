@@ -42,6 +42,12 @@ public class EdenClientTests
 		protected override void OnAuthenticationResponse( State state, string msg ){}
 		protected override void OnMonitorFrame( ref syvelinEdenFrame oFrame ) => Frames.Enqueue( oFrame );
 		protected override void OnDownloadConfiguration( IDownloadConfiguration d ) => Downloads.Enqueue( d.Clone() );
+		public readonly ConcurrentQueue<IUploadConfiguration> Uploads = new ConcurrentQueue<IUploadConfiguration>();
+		protected override void OnUploadConfiguration( IUploadConfiguration u ) => Uploads.Enqueue( u.Clone() );
+		public IUploadConfiguration UploadEnd(){
+			Assert.True( WaitFor( () => Uploads.Any( u => u.IsEnd() ) ), "upload ends" );
+			return Uploads.First( u => u.IsEnd() );
+		}
 		public syvelinEdenFrame Frame( uint id, Func<syvelinEdenFrame, bool> match = null ){
 			syvelinEdenFrame found = null;
 			WaitFor( () => ( found = Frames.FirstOrDefault( f => f.GetParameterID() == id && ( match == null || match( f ) ) ) ) != null );
@@ -178,5 +184,39 @@ public class EdenClientTests
 		Assert.Equal( 0ul, end.GetReceivedBytes() );
 		Assert.False( File.Exists( file ) );
 		Assert.DoesNotContain( eve.Frames, f => f.GetParameterID() == 1010006 && f.GetTypeValue() == (byte)syvelinEValue.BinaryData );
+	}
+
+	// E5
+	[Fact]
+	public void UploadConfigurationSendsTheFileInBlocksAndChangesTheDb(){
+		var data = new byte[2500];
+		new Random( 6 ).NextBytes( data );
+		using var server = new EdenServerFixture( db: new byte[10] );
+		using var eve = new Eve( server );
+		string file = Path.Combine( server.Dir, "upload.db" );
+		File.WriteAllBytes( file, data );
+		eve.QueryUploadConfiguration( file, 1000 );
+		var end = eve.UploadEnd();
+		Assert.Equal( 0, end.GetError() );
+		Assert.Equal( 1f, end.GetPercentage() );
+		Assert.Equal( 2500ul, end.GetClientBytes() );
+		Assert.Equal( 2500ul, end.GetSentBytes() );
+		Assert.Equal( Md5( data ), end.GetServerMd5File() );
+		Assert.Equal( new[] { 0.4f, 0.8f, 1f }, eve.Uploads.Select( u => u.GetPercentage() ).Where( f => f > 0 ).Distinct() );
+		Assert.Equal( data, File.ReadAllBytes( server.DbFile ) );
+	}
+
+	[Fact]
+	public void UploadConfigurationLargerThanTheServerMaxFails(){
+		using var server = new EdenServerFixture( db: new byte[10] );
+		server.Options.MaxDbBytes = 100;
+		using var eve = new Eve( server );
+		string file = Path.Combine( server.Dir, "upload.db" );
+		File.WriteAllBytes( file, new byte[101] );
+		eve.QueryUploadConfiguration( file, 1000 );
+		var end = eve.UploadEnd();
+		Assert.NotEqual( 0, end.GetError() );
+		Assert.Equal( 0ul, end.GetSentBytes() );
+		Assert.Equal( new byte[10], File.ReadAllBytes( server.DbFile ) );
 	}
 }
