@@ -70,15 +70,15 @@ static class Player
 		return true;
 	}
 
-	// An orthographic camera with the selection manager, the HID manager, a window with a button,
+	// The HID manager (first, so that input is read before selection), an orthographic camera with the selection manager, a window with a button,
 	// a slider and a draggable icon.
 	static void buildToolkit(){
+		new GameObject( "syvelinHIDManager" ).AddComponent<syvelinHIDManager>();
 		Camera oCamera = syvelinFactory.CreateCamera();
 		oCamera.name = "Camera";
 		oCamera.orthographic = true;
 		oCamera.transform.position = new Vector3( 0, 0, -10 );
 		oCamera.gameObject.AddComponent<syvelinSelectionManager>();
-		new GameObject( "syvelinHIDManager" ).AddComponent<syvelinHIDManager>();
 
 		syvelinWindow oWindow = syvelinBuilder.BuildWindow( 4, 2 );
 		oWindow.transform.position = new Vector3( -6, 4, 0 );

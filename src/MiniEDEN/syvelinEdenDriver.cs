@@ -25,25 +25,26 @@ namespace eve
         public override String ToString()
         { return "[OnReady][" + dateTime + "][Is Ready to work]"; }
     }
-    public class syvelinEdenEventConnection : syvelinEdenEvent
+    public class syvelinEdenEventState : syvelinEdenEvent
     {
         public readonly syvelinEdenTcpClient.EConnectionState eState;
         public readonly String strMessage;
+        private readonly String m_strKind;
 
-        public syvelinEdenEventConnection(syvelinEdenTcpClient.EConnectionState state, String msg) : base(EType.Connetion)
-        { eState = state; strMessage = msg; }
+        public syvelinEdenEventState(EType eEventType, String strKind, syvelinEdenTcpClient.EConnectionState state, String msg) : base(eEventType)
+        { m_strKind = strKind; eState = state; strMessage = msg; }
         public override String ToString()
-        { return "[OnConnection][" + dateTime + "][" + eState + "][" + strMessage + "]"; }
+        { return "[" + m_strKind + "][" + dateTime + "][" + eState + "][" + strMessage + "]"; }
     }
-    public class syvelinEdenEventAuthentication : syvelinEdenEvent
+    public class syvelinEdenEventConnection : syvelinEdenEventState
     {
-        public readonly syvelinEdenTcpClient.EConnectionState eState;
-        public readonly String strMessage;
-
-        public syvelinEdenEventAuthentication(syvelinEdenTcpClient.EConnectionState state, String msg) : base(EType.Authentication)
-        { eState = state; strMessage = msg; }
-        public override String ToString()
-        { return "[OnAuthenticationResponse][" + dateTime + "][" + eState + "][" + strMessage + "]"; }
+        public syvelinEdenEventConnection(syvelinEdenTcpClient.EConnectionState state, String msg) : base(EType.Connetion, "OnConnection", state, msg)
+        { }
+    }
+    public class syvelinEdenEventAuthentication : syvelinEdenEventState
+    {
+        public syvelinEdenEventAuthentication(syvelinEdenTcpClient.EConnectionState state, String msg) : base(EType.Authentication, "OnAuthenticationResponse", state, msg)
+        { }
     }
     public class syvelinEdenEventData : syvelinEdenEvent
     {

@@ -177,6 +177,8 @@ namespace UnityEngine
 
 		public void Translate(Vector3 translation) { position += TransformDirection(translation); }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+		// Along relativeTo's axes; along the world's where it is null.
+		public void Translate(float x, float y, float z, Transform relativeTo) { position += relativeTo == null ? new Vector3(x, y, z) : relativeTo.TransformDirection(new Vector3(x, y, z)); }
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{

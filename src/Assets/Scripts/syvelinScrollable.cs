@@ -218,7 +218,8 @@ public partial class syvelinScrollable : MonoBehaviour {
 	
 	public  void syvelinOnSelctionManager  (syvelinSelectionManager.SelectionData oData)
 	{
-		computeDrag ( ref oData,out _dragResult);
+		if (oData.eState!=syvelinSelectionManager.EState.DragIdle)
+			computeDrag ( ref oData,out _dragResult);
 		
 		switch (oData.eState)
 		{

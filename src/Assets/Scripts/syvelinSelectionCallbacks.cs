@@ -160,6 +160,7 @@ public class syvelinSelectionCallbacks {
 		else
 		if ((oData.eState & syvelinSelectionManager.EState.LostFocus)==syvelinSelectionManager.EState.LostFocus)
 		{
+			_focused=null;
 			if (_onLostFocusCallback!=null)
 			{
 				_onLostFocusCallback (oData);

@@ -20,12 +20,12 @@ public class syvelinAlign
 		{
 		case EMode.Horizontal:
 			delta = alignThis.transform.position;
-			delta.x = boxColliderUs.bounds.max.x + (boxColliderMe.bounds.min.x - alignThis.transform.position.x);
+			delta.x = boxColliderUs.bounds.max.x + (alignThis.transform.position.x - boxColliderMe.bounds.min.x);
 			break;
 
 		case EMode.Vertical:
 			delta = alignThis.transform.position;
-			delta.y = boxColliderUs.bounds.min.y + (boxColliderMe.bounds.max.y - alignThis.transform.position.y);
+			delta.y = boxColliderUs.bounds.min.y + (alignThis.transform.position.y - boxColliderMe.bounds.max.y);
 			break;
 		}
 

@@ -190,7 +190,7 @@ public class syvelinCameraManupulation : MonoBehaviour
 		case 3:
 
 			this.transform.Translate(syvelinHIDManager.deltaPosition.x * PanSpeed, syvelinHIDManager.deltaPosition.y * PanSpeed, 0);
-			Target.Translate(syvelinHIDManager.deltaPosition.x * PanSpeed, syvelinHIDManager.deltaPosition.y * PanSpeed, 0);
+			Target.Translate(syvelinHIDManager.deltaPosition.x * PanSpeed, syvelinHIDManager.deltaPosition.y * PanSpeed, 0, transform);
 			break;
 		}
 
