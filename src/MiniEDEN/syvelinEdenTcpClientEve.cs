@@ -762,13 +762,12 @@ namespace eve
                         bRv = true;
                         break;
                     }
-                    ulong ulBlock = Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                     if (oFrame.GetParameterID() == 1010014)
                     {
-                        m_oUploadConfiguration.ulOffset += ulBlock;
+                        m_oUploadConfiguration.ulOffset += Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                         m_oUploadConfiguration.fPercentage = ((float)m_oUploadConfiguration.ulOffset) / ((float)m_oUploadConfiguration.ulFileSourceSize);
-                        ulBlock = Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                     }
+                    ulong ulBlock = Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                     if (ulBlock > 0)
                     {
                         m_oUploadConfiguration.strError = "Upload Data";

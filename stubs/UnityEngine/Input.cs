@@ -7,7 +7,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; internal set; }
 		public Vector2 position { get; internal set; }
 		public Vector2 deltaPosition { get; internal set; }
 		public TouchPhase phase { get; internal set; }
@@ -16,7 +15,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		static bool _held, _down, _up;
+		static bool _down, _up;
 		static float _scroll;
 		static Touch[] _touches = new Touch[0];
 
@@ -25,7 +24,6 @@ namespace UnityEngine
 		public static bool multiTouchEnabled { get { return true; } }
 		public static int touchCount { get { return _touches.Length; } }
 		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
-		public static bool GetMouseButton(int button) { return button == 0 && _held; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && _down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && _up; }
 		public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? _scroll : 0f; }
@@ -43,8 +41,8 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			if (pendingMouse.HasValue) mousePosition = pendingMouse.Value;
-			if (pendingPress) { _down = true; _held = true; }
-			if (pendingRelease) { _up = true; _held = false; }
+			if (pendingPress) _down = true;
+			if (pendingRelease) _up = true;
 			_scroll = pendingScroll;
 			pendingMouse = null; pendingPress = pendingRelease = false; pendingScroll = 0;
 
@@ -60,7 +58,7 @@ namespace UnityEngine
 			{
 				Vector2 p = pendingTouches[i];
 				bool had = i < old.Length;
-				Touch t = new Touch { fingerId = i, position = p, phase = pendingPhase, tapCount = had ? old[i].tapCount : 1 };
+				Touch t = new Touch { position = p, phase = pendingPhase, tapCount = had ? old[i].tapCount : 1 };
 				t.deltaPosition = had && pendingPhase != TouchPhase.Began ? p - old[i].position : Vector2.zero;
 				if (pendingPhase == TouchPhase.Began)
 					t.tapCount = ended.TryGetValue(i, out var e) && Time.time - e.time <= TapTime && (p - e.position).magnitude <= TapDistance ? e.taps + 1 : 1;
@@ -75,7 +73,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			_held = _down = _up = false; _scroll = 0; _touches = new Touch[0];
+			_down = _up = false; _scroll = 0; _touches = new Touch[0];
 			mousePosition = Vector3.zero; touchSupported = false;
 			pendingMouse = null; pendingPress = pendingRelease = false; pendingScroll = 0; pendingTouches = null;
 			ended.Clear();

@@ -29,8 +29,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
@@ -46,7 +44,7 @@ namespace UnityEngine
 					if (c is Collider col && Enter(col.bounds, ray, out float d) && d < best)
 					{
 						best = d;
-						hitInfo = new RaycastHit { collider = col, distance = d, point = ray.GetPoint(d) };
+						hitInfo = new RaycastHit { collider = col };
 					}
 			return hitInfo.collider != null;
 		}
