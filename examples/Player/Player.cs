@@ -81,9 +81,9 @@ static class Player
 		oCamera.gameObject.AddComponent<syvelinSelectionManager>();
 
 		syvelinWindow oWindow = syvelinBuilder.BuildWindow( 4, 2 );
-		oWindow.transform.position = new Vector3( -6, 4, 0 );
 		syvelinGuiButton oButton = syvelinBuilder.BuildGuiButton( Color.white, 2, 1 );
 		oWindow.AddChild( oButton.gameObject, Vector3.zero, new Vector3( 2, 1, 0 ) );
+		oWindow.transform.position = new Vector3( -6, 4, 0 );
 
 		syvelinSlider oSlider;
 		syvelinBuilder.BuildSlider( out oSlider, new Vector3( -6, -2, 0 ), new Vector2( 4, 0.5f ), new Vector2( 0, 0.5f ), Color.green );

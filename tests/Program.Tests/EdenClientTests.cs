@@ -37,7 +37,8 @@ public class EdenClientTests
 				Assert.Fail( "OnReady" );
 			}
 		}
-		protected override void OnReady() => ready = true;
+		public Action onReady;
+		protected override void OnReady(){ ready = true; onReady?.Invoke(); }
 		protected override void OnConnection( State state, string msg ){}
 		protected override void OnAuthenticationResponse( State state, string msg ){}
 		protected override void OnMonitorFrame( ref syvelinEdenFrame oFrame ) => Frames.Enqueue( oFrame );
@@ -113,6 +114,17 @@ public class EdenClientTests
 		server.Restart();
 		Assert.True( a.Wait( "Ready", 2 ), "ready again" );
 		Assert.True( WaitFor( () => a.Client.IsReady() ) );
+	}
+
+	// G15: as the debugger does, a query on each OnReady; after a restart its reply comes again
+	[Fact]
+	public void CommandConnectionReconnectsAfterTheServerRestarts(){
+		using var server = new EdenServerFixture();
+		using var eve = new Eve( server );
+		eve.onReady = eve.QueryParametersUID;
+		server.Server.Stop();
+		server.Restart();
+		Assert.True( WaitFor( () => eve.Frames.Any( f => f.GetParameterID() == 1010001 ), 20000 ), "a reply after the restart" );
 	}
 
 	// E3

@@ -461,7 +461,7 @@ namespace eve
             }
             catch (System.IO.IOException)
             {
-                o_error = -1;
+                o_error = -2;
             }
             catch (System.ArgumentOutOfRangeException)
             {
