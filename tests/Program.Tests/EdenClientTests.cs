@@ -124,7 +124,7 @@ public class EdenClientTests
 		eve.onReady = eve.QueryParametersUID;
 		server.Server.Stop();
 		server.Restart();
-		Assert.True( WaitFor( () => eve.Frames.Any( f => f.GetParameterID() == 1010001 ), 20000 ), "a reply after the restart" );
+		eve.Frame( 1010001 );
 	}
 
 	// E3
