@@ -93,7 +93,8 @@ namespace eve
                     Console.WriteLine("[Invalid Checksum][" + DumpFrameToString() + "]");
                     return 2;
                 }
-                reinterpret_frame();
+                if (!reinterpret_frame())
+                    return 3;
             }
             else
                 ret = 1;
@@ -122,6 +123,8 @@ namespace eve
         {
             adjust_buffer(SYVELIN_EDEN_FRAM_HEADER_SIZE + (UInt32)(pData.Length));
             SetTypeValue((byte)(syvelinEValue.BinaryData));
+            if (pData.Length == 0)
+                m_pBuffer[4] = m_pBuffer[5] = m_pBuffer[6] = m_pBuffer[7] = 0;
             Buffer.BlockCopy(pData, 0, m_pBuffer, (int)SYVELIN_EDEN_FRAM_HEADER_SIZE, pData.Length);
             m_pBuffer[8] = SYVELIN_EDEN_FRAME_GET_CHK(m_pBuffer);
         }
@@ -253,37 +256,37 @@ namespace eve
                     this.SetAsString(val.ToString());
                     break;
                 case (byte)(syvelinEValue.Bool):
-                    this.SetAsBool((bool)val);
+                    this.SetAsBool(Convert.ToBoolean(val));
                     break;
                 case (byte)(syvelinEValue.Char):
-                    this.SetAsChar((Char)val);
+                    this.SetAsChar(Convert.ToChar(val));
                     break;
                 case (byte)(syvelinEValue.Double):
-                    this.SetAsDouble((double)val);
+                    this.SetAsDouble(Convert.ToDouble(val));
                     break;
                 case (byte)(syvelinEValue.Float):
-                    this.SetAsFloat((float)val);
+                    this.SetAsFloat(Convert.ToSingle(val));
                     break;
                 case (byte)(syvelinEValue.Int):
-                    this.SetAsInt((int)val);
+                    this.SetAsInt(Convert.ToInt32(val));
                     break;
                 case (byte)(syvelinEValue.Long):
-                    this.SetAsLong((Int64)val);
+                    this.SetAsLong(Convert.ToInt64(val));
                     break;
                 case (byte)(syvelinEValue.Short):
-                    this.SetAsShort((Int16)val);
+                    this.SetAsShort(Convert.ToInt16(val));
                     break;
                 case (byte)(syvelinEValue.UChar):
-                    this.SetAsUChar((Byte)val);
+                    this.SetAsUChar(Convert.ToByte(val));
                     break;
                 case (byte)(syvelinEValue.UInt):
-                    this.SetAsUInt((UInt32)val);
+                    this.SetAsUInt(Convert.ToUInt32(val));
                     break;
                 case (byte)(syvelinEValue.ULong):
-                    this.SetAsULong((UInt64)val);
+                    this.SetAsULong(Convert.ToUInt64(val));
                     break;
                 case (byte)(syvelinEValue.UShort):
-                    this.SetAsUShort((UInt16)val);
+                    this.SetAsUShort(Convert.ToUInt16(val));
                     break;
                 case (byte)(syvelinEValue.BinaryData):
                     if (val is byte[])
@@ -314,12 +317,12 @@ namespace eve
             UInt32 size = GetDataSize();
             for (UInt32 i = 0; i < size; ++i)
             {
-                ret += String.Format("0x{0:X2} ", GetBufferPtr()[(UInt32)(GetDataPtrIndex() + i)]);
                 if (i == maxDataLength)
                 {
                     ret += "...";
                     break;
                 }
+                ret += String.Format("0x{0:X2} ", GetBufferPtr()[(UInt32)(GetDataPtrIndex() + i)]);
             }
             ret += "]";
             return ret;
@@ -529,6 +532,8 @@ namespace eve
                 return true;
 
             UInt32 blockSize = SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]); //小端模式，计算当帧数据对应的字节数
+            if (blockSize > Array.MaxLength - SYVELIN_EDEN_FRAM_HEADER_SIZE)
+                return false;
             adjust_buffer((UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + blockSize));//将m_pBuffer的大小调整到该帧接下来应该包含的字节数
             m_pBuffer[8] = SYVELIN_EDEN_FRAME_GET_CHK(m_pBuffer);
             return true;

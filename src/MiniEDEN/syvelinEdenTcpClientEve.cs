@@ -421,7 +421,7 @@ namespace eve
                 Buffer[0] = (byte)destinationFileBuffer.Length;
                 System.Buffer.BlockCopy(destinationFileBuffer, 0, Buffer, 1, destinationFileBuffer.Length);
 
-                FileStream fileStream = File.Open(strSourceFile, FileMode.Open);
+                FileStream fileStream = File.OpenRead(strSourceFile);
                 fileStream.Seek(offset, SeekOrigin.Begin);
                 BinaryReader binaryReateder = new BinaryReader(fileStream);
 
@@ -451,7 +451,6 @@ namespace eve
                 { throw new System.Exception("Download in precess..."); }
 
                 m_oDownloadConfiguration.init();
-                m_oDownloadConfiguration.bInProcess = true;
 
                 if (File.Exists(strFileDestination))
                 { File.Delete(strFileDestination); }
@@ -460,6 +459,7 @@ namespace eve
                 m_oDownloadConfiguration.strError = String.Empty;
                 m_oDownloadConfiguration.strClientDbFile = strFileDestination;
                 m_oDownloadConfiguration.strClientMd5 = strMd5Configuration.ToLower();
+                m_oDownloadConfiguration.bInProcess = true;
 
                 QueryDbMd5();
 
@@ -481,7 +481,6 @@ namespace eve
                 {throw new syvelinException(syvelinEError.Failed, "Upload in precess...");}
 
                 m_oUploadConfiguration.init();
-                m_oUploadConfiguration.bInProcess = true;
 
                 FileStream fs = File.OpenRead(strFileSource);
                 if (fs == null)
@@ -502,6 +501,7 @@ namespace eve
                 MD5 md5 = MD5.Create();
                 m_oUploadConfiguration.strClientMd5 = BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", String.Empty).ToLower();
                 fs.Close();
+                m_oUploadConfiguration.bInProcess = true;
 
                 QueryFileDelete(m_oUploadConfiguration.strServerDbFile);
             }

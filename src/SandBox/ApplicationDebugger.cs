@@ -72,7 +72,7 @@ public class ApplicationDebugger : MonoBehaviour {
 		}
 		
 		if( _log.Length > 32000  ){
-			_log = _log.Substring( _log.LastIndexOf( "\n" ) );
+			_log = _log.Substring( _log.IndexOf( "\n" , _log.Length - 32000 ) + 1 );
 		}
 	}
 	
@@ -132,11 +132,11 @@ public class ApplicationDebugger : MonoBehaviour {
 		try{
 			System.IO.StreamWriter writer = new System.IO.StreamWriter(path);
 			string text = "{";
-			text += "\"host\":\"" + m_oClient.Host + "\",";
+			text += "\"host\":\"" + System.Web.HttpUtility.JavaScriptStringEncode( m_oClient.Host ) + "\",";
 			text += "\"port\":\"" + m_oClient.Port + "\",";
-			text += "\"user\":\"" + m_oClient.User + "\",";
-			text += "\"password\":\"" + m_oClient.Password + "\",";			
-			text += "\"filter\":\"" + Filter + "\"}";
+			text += "\"user\":\"" + System.Web.HttpUtility.JavaScriptStringEncode( m_oClient.User ) + "\",";
+			text += "\"password\":\"" + System.Web.HttpUtility.JavaScriptStringEncode( m_oClient.Password ) + "\",";			
+			text += "\"filter\":\"" + System.Web.HttpUtility.JavaScriptStringEncode( Filter ) + "\"}";
 			
 			writer.Write( text );
 			writer.Flush();	

@@ -95,7 +95,9 @@ public class syvelinSelectionManager : MonoBehaviour {
 				eState |= EState.Over;
 				computeOver = true;
 			}
-		} 
+		}else{
+			_overObject = null;
+		}
 		
 		bool computeSelection = false;				
 		if( _currObject == null ){							

@@ -5,6 +5,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+	public enum Space { World, Self }
+
 	public class Object
 	{
 		string _name = "";
@@ -177,6 +179,7 @@ namespace UnityEngine
 
 		public void Translate(Vector3 translation) { position += TransformDirection(translation); }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+		public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
 		// Along relativeTo's axes; along the world's where it is null.
 		public void Translate(float x, float y, float z, Transform relativeTo) { position += relativeTo == null ? new Vector3(x, y, z) : relativeTo.TransformDirection(new Vector3(x, y, z)); }
 

@@ -131,6 +131,13 @@ public class DebuggerTests : IDisposable
 		oFrame.SetParameterID( (uint)syvelinEEveCommand.CmdEdenMessage );
 		oClient.SendParameterValue( oFrame );
 		framesUntil( () => log.Contains( "[Error][not <xml]" ) );
+
+		// Past 32000 characters the oldest lines go.
+		foreach( char c in "abc" )
+			oClient.SendBroadcastMessage( new string( c, 12000 ), syvelinEPriorityLevel.syvelinPriorityLevel_2 );
+		framesUntil( () => log.Contains( new string( 'c', 12000 ) ) );
+		Assert.Contains( new string( 'b', 12000 ), log );
+		Assert.DoesNotContain( "not <xml", log );
 	}
 
 	[Fact] // A5

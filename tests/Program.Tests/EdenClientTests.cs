@@ -99,9 +99,9 @@ public class EdenClientTests
 	}
 
 	[Fact]
-	public void ClosedPortGivesConnectionCanceled(){
+	public void ClosedPortGivesCanNotReachTheHost(){
 		using var a = new Probe( ClosedPort() );
-		Assert.True( a.Wait( State.ConnectionCanceled ) );
+		Assert.True( a.Wait( State.CanNotReachTheHost ) );
 	}
 
 	[Fact]
@@ -114,6 +114,23 @@ public class EdenClientTests
 		server.Restart();
 		Assert.True( a.Wait( "Ready", 2 ), "ready again" );
 		Assert.True( WaitFor( () => a.Client.IsReady() ) );
+	}
+
+	// Stop while the reconnect thread is about to connect: no attempt follows Stop
+	[Fact]
+	public void StopWhileReconnectingEndsTheReconnection(){
+		syvelinEdenTcpClient oClient = new syvelinEdenTcpClient();
+		int connecting = 0;
+		oClient.onConnectionCallBack = ( c, s, m ) => { if( s == State.Connecting && Interlocked.Increment( ref connecting ) == 1 ) Thread.Sleep( 500 ); };
+		oClient.Start( "127.0.0.1", (ushort)ClosedPort(), true, User, Password );
+		try{
+			Assert.True( WaitFor( () => connecting == 1 ) );
+			Assert.True( Task.Run( () => oClient.Stop() ).Wait( 15000 ), "Stop() returns" );
+			Thread.Sleep( 1500 );
+			Assert.Equal( 1, connecting );
+		}finally{
+			oClient.Stop();
+		}
 	}
 
 	// G15: as the debugger does, a query on each OnReady; after a restart its reply comes again
@@ -207,6 +224,7 @@ public class EdenClientTests
 		using var eve = new Eve( server );
 		string file = Path.Combine( server.Dir, "upload.db" );
 		File.WriteAllBytes( file, data );
+		eve.QueryUploadConfiguration( file + ".missing", 1000 );   // fails at once, and leaves no upload in process
 		eve.QueryUploadConfiguration( file, 1000 );
 		var end = eve.UploadEnd();
 		Assert.Equal( 0, end.GetError() );

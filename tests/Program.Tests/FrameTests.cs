@@ -55,6 +55,12 @@ public class FrameTests
 		header[8] ^= 0xff;
 		Assert.Equal( 2, new syvelinEdenFrame().SetFromHeader( header ) );
 		Assert.Equal( 1, new syvelinEdenFrame().SetFromHeader( header.Take( 8 ).ToArray() ) );
+		// A data size that no buffer holds (the sum with the header would wrap around)
+		oFrame.SetAsData( new byte[ 1 ] );
+		header = oFrame.GetBufferPtr().Take( 9 ).ToArray();
+		header[4] = header[5] = header[6] = header[7] = 0xff;
+		header[8] = syvelinEdenFrame.SYVELIN_EDEN_FRAME_GET_CHK( header );
+		Assert.NotEqual( 0, new syvelinEdenFrame().SetFromHeader( header ) );
 	}
 
 	[Fact]
@@ -62,7 +68,7 @@ public class FrameTests
 		syvelinEdenFrame oFrame = new syvelinEdenFrame();
 		oFrame.SetAsData( new byte[] { 0xA0, 0xA1, 0xA2, 0xA3, 0xA4 } );
 		Assert.EndsWith( "[0xA0 0xA1 0xA2 0xA3 0xA4 ]", oFrame.DumpFrameToString() );
-		Assert.EndsWith( "[0xA0 0xA1 ...]", oFrame.DumpFrameToString( 1 ) );
+		Assert.EndsWith( "[0xA0 ...]", oFrame.DumpFrameToString( 1 ) );
 	}
 
 	[Fact]
@@ -73,6 +79,12 @@ public class FrameTests
 		Assert.Equal( -1, oFrame.SetValueWithCast( null ) );
 		Assert.Equal( 0, oFrame.SetValueWithCast( 2.5f ) );
 		Assert.Equal( 2.5f, oFrame.GetAsFloat() );
+		// Another numeric type is cast to the frame's
+		Assert.Equal( 0, oFrame.SetValueWithCast( 0.25 ) );
+		Assert.Equal( 0.25f, oFrame.GetAsFloat() );
+		oFrame.SetAsLong( 0 );
+		Assert.Equal( 0, oFrame.SetValueWithCast( 7 ) );
+		Assert.Equal( 7L, oFrame.GetAsLong() );
 
 		oFrame.SetAsData( new byte[ 1 ] );
 		Assert.Equal( 0, oFrame.SetValueWithCast( new List<string> { "a", "b" } ) );

@@ -280,6 +280,7 @@ public class ToolkitTests
 		Frames( 60 );
 		Near( new Vector3( -6, 0, 0 ), t.position );
 
+		t.rotation = Quaternion.Euler( 0, 0, 90 );   // the momentum follows the drag in the world, whatever the list's turn
 		s = Screen( oCamera, oList.gameObject );
 		Press( s );
 		for( int i = 1; i <= 4; ++i )
@@ -304,14 +305,18 @@ public class ToolkitTests
 		Press( oCamera.WorldToScreenPoint( new Vector3( -1, -2, 0 ) ) ); Release();
 		Assert.Equal( ( 0.75f, 0.75f, 3f ), ( oSlider.GetPosition(), called, oSlider.SliderMesh.transform.localScale.x ) );
 
-		// AddChild sets the world position: the first child goes to the world's origin.
+		// AddChild lays the children out from the children driver: the first child at the window's position.
 		syvelinWindow oWindow = syvelinBuilder.BuildWindow( 4, 2 );
 		oWindow.transform.position = new Vector3( -6, 4, 0 );
 		GameObject c1 = syvelinBuilder.BuildGuiButton( Color.white, 2, 1 ).gameObject, c2 = syvelinBuilder.BuildGuiButton( Color.white, 1, 1 ).gameObject;
 		oWindow.AddChild( c1, Vector3.zero, new Vector3( 2, 1, 0 ) );
 		oWindow.AddChild( c2, Vector3.zero, new Vector3( 1, 1, 0 ) );
-		Assert.Equal( ( Vector3.zero, new Vector3( 2, -1, 0 ) ), ( c1.transform.position, c2.transform.position ) );
+		Assert.Equal( ( new Vector3( -6, 4, 0 ), new Vector3( -4, 3, 0 ) ), ( c1.transform.position, c2.transform.position ) );
 		Assert.All( new[]{ c1, c2 }, c => Assert.Same( oWindow.ChildrenDriver.transform, c.transform.parent ) );
+
+		// Released over nothing, the slider loses the click.
+		string lost = Log( () => { Press( oCamera.WorldToScreenPoint( new Vector3( -1, -2, 0 ) ) ); Move( oCamera.WorldToScreenPoint( new Vector3( 4, 3, 0 ) ) ); Release(); } );
+		Assert.EndsWith( " Lost the Clicked\n", lost );
 
 		Vector3 s = Screen( oCamera, oWindow.gameObject );
 		string log = Log( () => { Press( s ); Release(); Press( s ); Move( s + new Vector3( 60, 0, 0 ) ); } );

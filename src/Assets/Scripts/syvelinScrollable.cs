@@ -66,7 +66,7 @@ public partial class syvelinScrollable : MonoBehaviour {
 		{
 			bool intersection=computeBoundsIntersections (out lower,out higher);	
 			
-			transform.Translate (_deltaPosition);
+			transform.Translate (_deltaPosition,Space.World);
 			
 			_deltaPosition*=0.9f;
 			

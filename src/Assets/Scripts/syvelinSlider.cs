@@ -105,7 +105,7 @@ public class syvelinSlider : MonoBehaviour {
 		{
 			_selectionStatus|=2;
 			
-			if (_focused==oData.objectOver.GetComponent <syvelinSlider>())
+			if (oData.objectOver!=null && _focused==oData.objectOver.GetComponent <syvelinSlider>())
 			{
 				if (_selectionStatus==3)
 				{

@@ -12,7 +12,7 @@ public class syvelinWindow : MonoBehaviour {
 	public void AddChild (GameObject oChild,Vector3 center,Vector3 size)
 	{
 		oChild.transform.parent=ChildrenDriver.transform;
-		oChild.transform.position=_driverMaxPosition;
+		oChild.transform.localPosition=_driverMaxPosition;
 		
 		_driverMaxPosition.x+=size.x;
 		_driverMaxPosition.y-=size.y;

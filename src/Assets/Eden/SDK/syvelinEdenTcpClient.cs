@@ -171,13 +171,12 @@ namespace eve
 
             m_eventConnection.Set();
 
-            if (m_pThreadReconnect != null)
+            Thread pThreadReconnect = m_pThreadReconnect;
+            if (pThreadReconnect != null)
             {
                     add_flags((int)EStatus.ExitClient);
-                while (has_flags((int)EStatus.ExitClient))
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
+                pThreadReconnect.Join();
+                remove_flags((int)EStatus.ExitClient);
             }
 
             return stop();
@@ -276,7 +275,7 @@ namespace eve
             term_threads();
             term_sockets();
 
-            set_flags(0);
+            remove_flags(~(int)EStatus.ExitClient);
 
             return 0;
         }
@@ -300,8 +299,10 @@ namespace eve
             {
                 m_pSocket = new System.Net.Sockets.TcpClient();
                 m_eventConnection.Reset();
-                m_pSocket.BeginConnect(strHostIp, (int)port, connect_async, this);
+                IAsyncResult oConnect = m_pSocket.BeginConnect(strHostIp, (int)port, connect_async, this);
                 wait_async_connection_result();
+                if (!m_pSocket.Connected && oConnect.IsCompleted)
+                    throw new System.Net.Sockets.SocketException((int)SocketError.HostUnreachable);
                 if (!m_pSocket.Connected)
                     throw new syvelinException(syvelinEError.Failed, "Connection Canceled");
                 m_pSocket.SendTimeout = (int)msTimeout;

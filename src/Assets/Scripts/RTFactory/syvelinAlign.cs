@@ -27,6 +27,11 @@ public class syvelinAlign
 			delta = alignThis.transform.position;
 			delta.y = boxColliderUs.bounds.min.y + (alignThis.transform.position.y - boxColliderMe.bounds.max.y);
 			break;
+
+		case EMode.HorizontalVertical:
+			delta.x = boxColliderUs.bounds.max.x + (alignThis.transform.position.x - boxColliderMe.bounds.min.x);
+			delta.y = boxColliderUs.bounds.min.y + (alignThis.transform.position.y - boxColliderMe.bounds.max.y);
+			break;
 		}
 
 		return delta;
