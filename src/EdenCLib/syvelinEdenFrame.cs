@@ -342,7 +342,7 @@ namespace eve
         public byte GetTypeValue() { return SYVELIN_EDEN_FRAME_GET_TYPEVALUE(m_pBuffer[0], m_pBuffer[1]); }
         public UInt32 GetParameterID() { return SYVELIN_EDEN_FRAME_GET_PARAMETERID(m_pBuffer[1], m_pBuffer[2], m_pBuffer[3]); }
         public UInt32 GetDataPtrIndex() { return (m_pBuffer.Length > 9) ? (UInt32)(9) : (UInt32)(4); }
-        public UInt32 GetDataSize() { return (m_pBuffer.Length > 9) ? SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]) : (UInt32)(4); }
+        public UInt32 GetDataSize() { return (m_pBuffer.Length > 9) ? SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]) : (IsSmallFrame() ? (UInt32)(4) : 0); }
         public UInt32[] GetDataAsUInt32Array()
         {
             if (GetTypeValue() == (byte)(syvelinEValue.BinaryData))

@@ -45,6 +45,10 @@ public class FrameTests
 		Assert.Equal( new byte[] { 1, 0, 0, 0, 2, 0, 0, 0 }, oData.GetAsObject() );
 		Assert.Equal( new uint[] { 1, 2 }, oData.GetDataAsUInt32Array() );
 		Assert.Null( oText.GetDataAsUInt32Array() );
+		// No data: nothing to read after the header
+		syvelinEdenFrame oEmpty = Make( f => f.SetAsData( new byte[ 0 ] ) );
+		Assert.Equal( 0u, oEmpty.GetDataSize() );
+		Assert.Empty( oEmpty.GetDataAsUInt32Array() );
 	}
 
 	[Fact]

@@ -528,7 +528,7 @@ namespace eve
                 index = 0;
                 ret = 0;
 
-                if (!io_pFrame.IsSmallFrame())
+                if (!io_pFrame.IsSmallFrame() && io_pFrame.GetDataSize() > 0)
                 {
                     left = (int)io_pFrame.GetDataSize();
                     do
