@@ -7,9 +7,6 @@ namespace eve
 {
     public class syvelinEdenFrame : syvelinIEdenFrame
     {
-        #region member var
-        #endregion
-
         #region public static func
         public static UInt16 SYVELIN_MAKEWORD(byte l, byte h)
         {
@@ -226,14 +223,14 @@ namespace eve
             adjust_buffer(SYVELIN_EDEN_FRAM_HEADER_SIZE + 8);
             SetTypeValue((byte)(syvelinEValue.Double));
             byte[] valBytes = BitConverter.GetBytes(val);
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 0)] = valBytes[0];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 1)] = valBytes[1];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 2)] = valBytes[2];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 3)] = valBytes[3];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 4)] = valBytes[4];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 5)] = valBytes[5];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 6)] = valBytes[6];
-            m_pBuffer[(UInt32)(SYVELIN_EDEN_FRAM_HEADER_SIZE + 7)] = valBytes[7];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 0] = valBytes[0];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 1] = valBytes[1];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 2] = valBytes[2];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 3] = valBytes[3];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 4] = valBytes[4];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 5] = valBytes[5];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 6] = valBytes[6];
+            m_pBuffer[SYVELIN_EDEN_FRAM_HEADER_SIZE + 7] = valBytes[7];
             m_pBuffer[8] = SYVELIN_EDEN_FRAME_GET_CHK(m_pBuffer);
         }
         public void SetAsString(string str)
@@ -322,7 +319,7 @@ namespace eve
                     ret += "...";
                     break;
                 }
-                ret += String.Format("0x{0:X2} ", GetBufferPtr()[(UInt32)(GetDataPtrIndex() + i)]);
+                ret += String.Format("0x{0:X2} ", GetBufferPtr()[GetDataPtrIndex() + i]);
             }
             ret += "]";
             return ret;
@@ -341,8 +338,8 @@ namespace eve
         public byte GetFrameScope() { return SYVELIN_EDEN_FRAME_GET_FRAMESCOPE(m_pBuffer[0]); }
         public byte GetTypeValue() { return SYVELIN_EDEN_FRAME_GET_TYPEVALUE(m_pBuffer[0], m_pBuffer[1]); }
         public UInt32 GetParameterID() { return SYVELIN_EDEN_FRAME_GET_PARAMETERID(m_pBuffer[1], m_pBuffer[2], m_pBuffer[3]); }
-        public UInt32 GetDataPtrIndex() { return (m_pBuffer.Length > 9) ? (UInt32)(9) : (UInt32)(4); }
-        public UInt32 GetDataSize() { return (m_pBuffer.Length > 9) ? SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]) : (IsSmallFrame() ? (UInt32)(4) : 0); }
+        public UInt32 GetDataPtrIndex() { return (m_pBuffer.Length > SYVELIN_EDEN_FRAM_HEADER_SIZE) ? SYVELIN_EDEN_FRAM_HEADER_SIZE : 4; }
+        public UInt32 GetDataSize() { return (m_pBuffer.Length > SYVELIN_EDEN_FRAM_HEADER_SIZE) ? SYVELIN_EDEN_FRAME_GET_DATASIZE(m_pBuffer[4], m_pBuffer[5], m_pBuffer[6], m_pBuffer[7]) : (IsSmallFrame() ? 4u : 0); }
         public UInt32[] GetDataAsUInt32Array()
         {
             if (GetTypeValue() == (byte)(syvelinEValue.BinaryData))
@@ -371,7 +368,7 @@ namespace eve
             switch (GetTypeValue())
             {
                 case (byte)(syvelinEValue.CharString):
-                    str = Encoding.UTF8.GetString(m_pBuffer, 9, (int)(m_pBuffer.Length - 9)).Replace("\0", string.Empty);
+                    str = Encoding.UTF8.GetString(m_pBuffer, (int)SYVELIN_EDEN_FRAM_HEADER_SIZE, (int)(m_pBuffer.Length - SYVELIN_EDEN_FRAM_HEADER_SIZE)).Replace("\0", string.Empty);
                     break;
                 case (byte)(syvelinEValue.Bool):
                     str = GetAsBool().ToString();
@@ -411,7 +408,7 @@ namespace eve
                         str = string.Empty;
                         UInt32 size = GetDataSize();
                         for (UInt32 i = 0; i < size; ++i)
-                            str += String.Format("0x{0:X2} ", GetBufferPtr()[(UInt32)(GetDataPtrIndex() + i)]);
+                            str += String.Format("0x{0:X2} ", GetBufferPtr()[GetDataPtrIndex() + i]);
                     }
                     break;
                 default:
@@ -427,7 +424,7 @@ namespace eve
             switch (GetTypeValue())
             {
                 case (byte)(syvelinEValue.CharString):
-                    obj = Encoding.UTF8.GetString(m_pBuffer, 9, (int)(m_pBuffer.Length - 9 - 1)).Replace("\0", string.Empty);
+                    obj = Encoding.UTF8.GetString(m_pBuffer, (int)SYVELIN_EDEN_FRAM_HEADER_SIZE, (int)(m_pBuffer.Length - SYVELIN_EDEN_FRAM_HEADER_SIZE - 1)).Replace("\0", string.Empty);
                     break;
                 case (byte)(syvelinEValue.Bool):
                     obj = GetAsBool();
@@ -467,7 +464,7 @@ namespace eve
                         UInt32 size = GetDataSize();
                         byte[] ret = new byte[size];
                         for (UInt32 i = 0; i < size; ++i)
-                            ret[i] = GetBufferPtr()[(UInt32)(GetDataPtrIndex() + i)];
+                            ret[i] = GetBufferPtr()[GetDataPtrIndex() + i];
 
                         obj = ret;
                     }
