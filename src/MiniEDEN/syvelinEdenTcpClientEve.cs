@@ -7,9 +7,7 @@ namespace eve
 {
     public class syvelinEdenTcpClientEve
     {
-        #region EnumsClean
-        #endregion EnumsClean
-        #region StructsClean
+        #region Structs
         public interface IDownloadConfiguration
         {
             bool IsEnd();
@@ -191,7 +189,7 @@ namespace eve
                 };
             }
         }
-        #endregion StructsClean
+        #endregion Structs
         #region Variables
         private syvelinEdenTcpClient m_monitor = new syvelinEdenTcpClient();
         private syvelinEdenTcpClient m_command = new syvelinEdenTcpClient();
@@ -287,8 +285,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsBool(false);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010001);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryParametersUID);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -296,7 +294,7 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUInt(uid);
-            oFrame.SetFrameScope(0);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
             oFrame.SetParameterID(uid);
             m_command.AddFrameToQueue(oFrame);
         }
@@ -304,8 +302,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUInt(uid);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010002);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryParameterConfiguration);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -313,8 +311,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUInt(uid);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010023);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryParameterSettings);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -322,8 +320,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUInt(uid);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010004);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryParameterUIConfiguration);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -332,8 +330,8 @@ namespace eve
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
 
             oFrame.SetAsString(strUserName == String.Empty ? GetUserName() : strUserName);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010005);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryUserUI);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -342,16 +340,16 @@ namespace eve
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
 
             oFrame.SetAsString("{\"key\":\"" + strUserName + "\",\"base64\":\""+ System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(strXMLUI))+"\"}");
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010005);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryUserUI);
             m_command.AddFrameToQueue(oFrame);
         }
         public void QueryDbMd5()
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010007);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryDbMd5);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -359,8 +357,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010008);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryDbMaxSize);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -368,8 +366,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010009);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryClientLevel);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -377,8 +375,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(strFolder);
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010011);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFolderCreate);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -386,8 +384,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(strFolder);
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010010);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFolderDelete);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -395,8 +393,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(strFile);
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010013);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFileCreate);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -404,8 +402,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(strFile);
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010012);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFileDelete);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -423,20 +421,20 @@ namespace eve
 
                 FileStream fileStream = File.OpenRead(strSourceFile);
                 fileStream.Seek(offset, SeekOrigin.Begin);
-                BinaryReader binaryReateder = new BinaryReader(fileStream);
+                BinaryReader binaryReader = new BinaryReader(fileStream);
 
                 byte[] bufferRead = new byte[blockSize];
-                binaryReateder.Read(bufferRead, 0, blockSize);
+                binaryReader.Read(bufferRead, 0, blockSize);
                 System.Buffer.BlockCopy(bufferRead, 0, Buffer, destinationFileBuffer.Length + 1, blockSize);
 
                 syvelinEdenFrame oFrame = new syvelinEdenFrame();
                 oFrame.SetAsData(Buffer);
-                oFrame.SetFrameScope(1);
-                oFrame.SetParameterID(1010014);
+                oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+                oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFileAppendData);
 
                 m_command.AddFrameToQueue(oFrame);
 
-                binaryReateder.Close();binaryReateder = null;
+                binaryReader.Close();binaryReader = null;
                 fileStream.Close();fileStream = null;
 
             }
@@ -465,8 +463,8 @@ namespace eve
 
                 syvelinEdenFrame oFrame = new syvelinEdenFrame();
                 oFrame.SetAsString(strMd5Configuration);
-                oFrame.SetFrameScope(0);
-                oFrame.SetParameterID(1010006);
+                oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+                oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryDownloadConfiguration);
                 m_command.AddFrameToQueue(oFrame);
             }
             catch(System.Exception e)
@@ -512,8 +510,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(strFile);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010015);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryFileMd5);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -521,8 +519,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString("{\"md5\":\"" + strMd5ServerFile + "\",\"file\":\"" + strServerFile + "\"}");
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010016);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryDbChange);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -530,8 +528,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010017);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryServerSerial);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -539,8 +537,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsULong(uid);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010018);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryParameterReady);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -548,8 +546,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010019);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQueryClientsCount);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -557,8 +555,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(0);
-            oFrame.SetFrameScope(0);
-            oFrame.SetParameterID(1010021);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Read);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdQuerySystemTimeStamp);
 
             m_command.AddFrameToQueue(oFrame);
         }
@@ -568,8 +566,8 @@ namespace eve
 
             oFrame.SetAsString( 
                  "<message level=\"" + (int)eLevel + "\"><![CDATA[" + strMessage + "]]></message>");
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1010022);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEveCommand.CmdEdenMessage);
             
             m_command.AddFrameToQueue(oFrame);
         }
@@ -581,7 +579,7 @@ namespace eve
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsUChar(val);
 
-            oFrame.SetFrameScope((byte)(bPhysical ? 3 : 1));
+            oFrame.SetFrameScope((byte)(bPhysical ? syvelinEProtocolDataFrameScope.Physical : syvelinEProtocolDataFrameScope.Write));
             oFrame.SetParameterID(uid);
             m_command.AddFrameToQueue(oFrame);
         }
@@ -590,7 +588,7 @@ namespace eve
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsFloat(val);
 
-            oFrame.SetFrameScope((byte)(bPhysical ? 3 : 1));
+            oFrame.SetFrameScope((byte)(bPhysical ? syvelinEProtocolDataFrameScope.Physical : syvelinEProtocolDataFrameScope.Write));
             oFrame.SetParameterID(uid);
             m_command.AddFrameToQueue(oFrame);
         }
@@ -599,7 +597,7 @@ namespace eve
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
             oFrame.SetAsString(val);
 
-            oFrame.SetFrameScope((byte)(bPhysical ? 3 : 1));
+            oFrame.SetFrameScope((byte)(bPhysical ? syvelinEProtocolDataFrameScope.Physical : syvelinEProtocolDataFrameScope.Write));
             oFrame.SetParameterID(uid);
             m_command.AddFrameToQueue(oFrame);
         }
@@ -716,8 +714,8 @@ namespace eve
         {
             syvelinEdenFrame oFrame = new syvelinEdenFrame();
 
-            oFrame.SetFrameScope(1);
-            oFrame.SetParameterID(1000003);
+            oFrame.SetFrameScope((byte)syvelinEProtocolDataFrameScope.Write);
+            oFrame.SetParameterID((uint)syvelinEEdenSystemParameters.Relation);
             oFrame.SetAsULong(m_monitor.GetUniqueID());
             m_command.AddFrameToQueue(oFrame);
         }
@@ -725,20 +723,20 @@ namespace eve
         {
             o_bInterpretFrame = true;
             bool bRv = false;
-            if (oFrame.GetFrameScope() != 2)
+            if (oFrame.GetFrameScope() != (byte)syvelinEProtocolDataFrameScope.Response)
             {
                 o_bInterpretFrame = false;
                 return bRv;
             }
             switch(oFrame.GetParameterID())
             {
-                case 1010012:
+                case (uint)syvelinEEveCommand.CmdQueryFileDelete:
                 {
                     m_oUploadConfiguration.strError = "Get max size of server db";
                     QueryDbMaxSize();
                     break;
                 }
-                case 1010008:
+                case (uint)syvelinEEveCommand.CmdQueryDbMaxSize:
                 {
                     m_oUploadConfiguration.ulServerMaxDbBytes = oFrame.GetAsULong();
                     if (m_oUploadConfiguration.ulFileSourceSize > m_oUploadConfiguration.ulServerMaxDbBytes)
@@ -752,8 +750,8 @@ namespace eve
                     QueryFileCreate(m_oUploadConfiguration.strServerDbFile);
                     break;
                 }
-                case 1010013:
-                case 1010014:
+                case (uint)syvelinEEveCommand.CmdQueryFileCreate:
+                case (uint)syvelinEEveCommand.CmdQueryFileAppendData:
                 {
                     if (oFrame.GetAsUChar() != 0)
                     {
@@ -762,7 +760,7 @@ namespace eve
                         bRv = true;
                         break;
                     }
-                    if (oFrame.GetParameterID() == 1010014)
+                    if (oFrame.GetParameterID() == (uint)syvelinEEveCommand.CmdQueryFileAppendData)
                     {
                         m_oUploadConfiguration.ulOffset += Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                         m_oUploadConfiguration.fPercentage = ((float)m_oUploadConfiguration.ulOffset) / ((float)m_oUploadConfiguration.ulFileSourceSize);
@@ -780,7 +778,7 @@ namespace eve
                     }
                     break;
                 }
-                case 1010015:
+                case (uint)syvelinEEveCommand.CmdQueryFileMd5:
                 {
                     m_oUploadConfiguration.strServerMd5 = oFrame.GetAsString().ToLower();
                     if (m_oUploadConfiguration.strServerMd5 == m_oUploadConfiguration.strClientMd5)
@@ -796,7 +794,7 @@ namespace eve
                     }
                     break;
                 }
-                case 1010016:
+                case (uint)syvelinEEveCommand.CmdQueryDbChange:
                 {
                     bRv = true;
                     m_oUploadConfiguration.strError = "Upload End";
@@ -818,9 +816,9 @@ namespace eve
             bool bRv = false;
             switch(oFrame.GetParameterID())
             {
-                case 1010006:
+                case (uint)syvelinEEveCommand.CmdQueryDownloadConfiguration:
                 {
-                    if(oFrame.GetFrameScope() == 2)
+                    if(oFrame.GetFrameScope() == (byte)syvelinEProtocolDataFrameScope.Response)
                     {
                         m_oDownloadConfiguration.strError = "Donwload Data";
                         switch((eve.syvelinEValue)oFrame.GetTypeValue())
@@ -912,9 +910,9 @@ namespace eve
                     }
                     break;
                 }
-                case 1010007:
+                case (uint)syvelinEEveCommand.CmdQueryDbMd5:
                 {
-                    if (oFrame.GetFrameScope() == 2)
+                    if (oFrame.GetFrameScope() == (byte)syvelinEProtocolDataFrameScope.Response)
                     {
                         m_oDownloadConfiguration.strError = "Save Server MD5";
                         m_oDownloadConfiguration.strServerMd5 = oFrame.GetAsString();
