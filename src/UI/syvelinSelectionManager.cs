@@ -87,7 +87,7 @@ public class syvelinSelectionManager : MonoBehaviour {
 		GameObject uPreviousObject = null;
 		RaycastHit hit = new RaycastHit();	
 		
-		bool bHit = Physics.Raycast(camera.ScreenPointToRay( (Vector3)syvelinHIDManager.position), out hit);
+		bool bHit = Physics.Raycast(camera.ScreenPointToRay( syvelinHIDManager.position), out hit);
 		bool computeOver = false;
 		if( bHit ){
 			_overObject = hit.transform.gameObject;

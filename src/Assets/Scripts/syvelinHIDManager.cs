@@ -98,7 +98,7 @@ public class syvelinHIDManager : MonoBehaviour {
 				Touch touch0=Input.touches[0];
 
 				_phase=touch0.phase;
-				_tapCount=touch0.tapCount;;
+				_tapCount=touch0.tapCount;
 				
 				if (_touchCount==2)
 				{

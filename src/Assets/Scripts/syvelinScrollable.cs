@@ -24,7 +24,7 @@ public partial class syvelinScrollable : MonoBehaviour {
 	void Awake () 
 	{
 		_dragResult=transform.position;
-		allocChachePositions ();
+		allocCachePositions ();
 	}
 	
 	// Use this for initialization
@@ -79,7 +79,7 @@ public partial class syvelinScrollable : MonoBehaviour {
 		}
 	}
 	
-	void allocChachePositions ()
+	void allocCachePositions ()
 	{
 		_cachePositions=new Queue <Vector3> ();
 		
@@ -102,7 +102,7 @@ public partial class syvelinScrollable : MonoBehaviour {
 			_cachePositions.Dequeue();
 	}
 	
-	void computeCacheDeltaPostion ()
+	void computeCacheDeltaPosition ()
 	{
 		_deltaPosition=Vector3.zero;
 					
@@ -231,7 +231,7 @@ public partial class syvelinScrollable : MonoBehaviour {
 			break;
 		
 		case syvelinSelectionManager.EState.Up:
-			computeCacheDeltaPostion ();
+			computeCacheDeltaPosition ();
 			_hidInteract=false;
 			break;
 			

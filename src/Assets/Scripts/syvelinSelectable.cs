@@ -4,14 +4,14 @@ public class syvelinSelectable : MonoBehaviour {
 	public delegate void syvelinOnSelection (syvelinSelectionManager.SelectionData oData);
 	public delegate void syvelinOnParentNotify (syvelinSelectionManager.SelectionData oData);
 	
-	private  syvelinOnSelection 	_onSelecitonCallBack;
+	private  syvelinOnSelection 	_onSelectionCallBack;
 	private syvelinOnParentNotify	_onParentNotifyCallBack;
 	private bool				_parentNotify;
 	
 	public 	syvelinOnSelection		onSelectionCallBack
 	{
-		get { return _onSelecitonCallBack;}
-		set { _onSelecitonCallBack=value;}
+		get { return _onSelectionCallBack;}
+		set { _onSelectionCallBack=value;}
 	}
 	
 	public	syvelinOnParentNotify	onParentNotify
@@ -32,8 +32,8 @@ public class syvelinSelectable : MonoBehaviour {
 	
 	public  void syvelinOnSelctionManager  (syvelinSelectionManager.SelectionData oData)
 	{
-		if (_onSelecitonCallBack!=null)
-			_onSelecitonCallBack (oData);
+		if (_onSelectionCallBack!=null)
+			_onSelectionCallBack (oData);
 		
 		if ((_parentNotify==true) && transform.parent!=null)
 		{

@@ -7,7 +7,7 @@ public class syvelinWindow : MonoBehaviour {
 	public GameObject 	ChildrenDriver;
 		
 	private Vector3 	_driverMaxPosition=Vector3.zero;
-	private syvelinSelectionCallbacks	_selecion;
+	private syvelinSelectionCallbacks	_selection;
 	
 	public void AddChild (GameObject oChild,Vector3 center,Vector3 size)
 	{
@@ -20,12 +20,12 @@ public class syvelinWindow : MonoBehaviour {
 	}
 	
 	void Start () {
-		_selecion=new syvelinSelectionCallbacks (gameObject);
-		_selecion.onFocusCallback=new syvelinSelectionCallbacks.syvelinOnFocusCallback(OnFocus);
-		_selecion.onDragCallback=new syvelinSelectionCallbacks.syvelinOnDragCallback(OnMove);
-		_selecion.onClickedCallback=new syvelinSelectionCallbacks.syvelinOnClickedCallback(OnClicked);
-		_selecion.onLostClickCallback=new syvelinSelectionCallbacks.syvelinOnLostClickCallback(OnLostClick);
-		_selecion.onLostFocusCallback=new syvelinSelectionCallbacks.syvelinOnLostFocusCallback(OnLostFocus);
+		_selection=new syvelinSelectionCallbacks (gameObject);
+		_selection.onFocusCallback=new syvelinSelectionCallbacks.syvelinOnFocusCallback(OnFocus);
+		_selection.onDragCallback=new syvelinSelectionCallbacks.syvelinOnDragCallback(OnMove);
+		_selection.onClickedCallback=new syvelinSelectionCallbacks.syvelinOnClickedCallback(OnClicked);
+		_selection.onLostClickCallback=new syvelinSelectionCallbacks.syvelinOnLostClickCallback(OnLostClick);
+		_selection.onLostFocusCallback=new syvelinSelectionCallbacks.syvelinOnLostFocusCallback(OnLostFocus);
 		
 		syvelinSelectable selectable = gameObject.GetComponent<syvelinSelectable> ();
 		selectable.onSelectionCallBack = new syvelinSelectable.syvelinOnSelection (syvelinOnSelctionManager);	
@@ -62,6 +62,6 @@ public class syvelinWindow : MonoBehaviour {
 			
 	void syvelinOnSelctionManager (syvelinSelectionManager.SelectionData oData)
 	{
-		_selecion.Parse(oData);
+		_selection.Parse(oData);
 	}	
 }

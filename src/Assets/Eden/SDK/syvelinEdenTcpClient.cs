@@ -140,11 +140,11 @@ namespace eve
             ushort port = usPort;
 
             strHostIp = strHostIp.Replace(" ", String.Empty);
-            String[] vsAdrr = strHostIp.Split(new char[] { ':' });
-            if (vsAdrr.Length == 2)
+            String[] vsAddr = strHostIp.Split(new char[] { ':' });
+            if (vsAddr.Length == 2)
             {
-                strHostIp = vsAdrr[0];
-                if (!UInt16.TryParse(vsAdrr[1], out port))
+                strHostIp = vsAddr[0];
+                if (!UInt16.TryParse(vsAddr[1], out port))
                     port = usPort;
             }
 
@@ -944,7 +944,7 @@ namespace eve
         private void set_flags(int flags)
         {
             m_safeAccess.WaitOne();
-            m_status = (int)flags;
+            m_status = flags;
             m_safeAccess.ReleaseMutex();
         }
 

@@ -76,8 +76,6 @@ public class syvelinFactory : MonoBehaviour
 	public static Mesh CreateQuadMesh(Bounds oBounds)
 	{
 		Vector3[] v3 = new Vector3[4];
-		float width = 0;
-		float height = 0;
 		v3[0] = new Vector3(oBounds.size.x * - 0.5f, oBounds.size.y * - 0.5f, oBounds.size.z);
 		v3[1] = new Vector3(oBounds.size.x *  0.5f, v3[0].y, oBounds.size.z);
 		v3[2] = new Vector3(v3[0].x, oBounds.size.y * 0.5f, oBounds.size.z);
