@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static EdenServerFixture;
 
-// A1-A5 through ApplicationDebugger as the stand-in host runs it, and E6 through syvelinEdenUnityClient,
+// ApplicationDebugger as the stand-in host runs it, and syvelinEdenUnityClient,
 // against the Eden server stand-in on 127.0.0.1.
 public class DebuggerTests : IDisposable
 {
@@ -69,7 +69,7 @@ public class DebuggerTests : IDisposable
 		public void Dispose() => oClient.Stop();
 	}
 
-	[Fact] // A1
+	[Fact]
 	public void SettingsLoadWithDefaultsAndSaveOnQuit(){
 		openDebugger( "{\"host\":\"127.0.0.1\",\"port\":\"18123\",\"user\":\"u\",\"password\":\"pw\",\"filter\":\"f\"}" );
 		Assert.Equal( new[] { "127.0.0.1", "18123", "u", "**", "f" },
@@ -88,7 +88,7 @@ public class DebuggerTests : IDisposable
 			new[] { "host", "port", "user", "password", "filter" }.Select( k => saved.GetProperty( k ).GetString() ) );
 	}
 
-	[Fact] // A2
+	[Fact]
 	public void StartLogsTheEventsStopDisconnectsClearBroadcasts(){
 		startDebugger();
 		Assert.Contains( "[OnReady]", log );
@@ -107,7 +107,7 @@ public class DebuggerTests : IDisposable
 		Assert.False( driver.IsReady() );
 	}
 
-	[Fact] // A3
+	[Fact]
 	public void ParametersRegisterAndValuesShowByName(){
 		EdenServerFixture server = startDebugger();
 		framesUntil( () => log.Contains( "[RS][Register Parameter][Hall.Dimmer]" ) );
@@ -118,7 +118,7 @@ public class DebuggerTests : IDisposable
 		Assert.Matches( @"\[WR\]\[[^\]]+\]\[Hall\.Dimmer\]\[0\.75\]", log );
 	}
 
-	[Fact] // A4
+	[Fact]
 	public void EdenMessagesShowTheirTextOrAnError(){
 		EdenServerFixture server = startDebugger();
 		syvelinEdenTcpClientEve oClient = otherClient( server );
@@ -140,7 +140,7 @@ public class DebuggerTests : IDisposable
 		Assert.DoesNotContain( "not <xml", log );
 	}
 
-	[Fact] // A5
+	[Fact]
 	public void FilterKeepsOutOtherLinesAndEveryLineGoesToTheLogFile(){
 		startDebugger( "hall.LIGHT" );
 		Assert.DoesNotContain( "[OnReady]", log );
@@ -150,7 +150,7 @@ public class DebuggerTests : IDisposable
 		Assert.Equal( lines, File.ReadAllLines( Directory.GetFiles( ".", "EVELOG_*.log" ).Single() ) );
 	}
 
-	[Fact] // E6
+	[Fact]
 	public void UnityClientHandsEventsToCallbacksWithinThePerUpdateCap(){
 		EdenServerFixture server = startServer();
 		syvelinEdenUnityClient oClient = syvelinBuilder.BuildEdenClient();

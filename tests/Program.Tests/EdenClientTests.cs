@@ -5,7 +5,7 @@ using Xunit;
 using State = eve.syvelinEdenTcpClient.EConnectionState;
 using static EdenServerFixture;
 
-// E2, E3, E4: the SDK's own clients against the Eden server stand-in on 127.0.0.1.
+// The SDK's own clients against the Eden server stand-in on 127.0.0.1.
 public class EdenClientTests
 {
 	// One syvelinEdenTcpClient (monitor) recording its callbacks in order.
@@ -64,7 +64,6 @@ public class EdenClientTests
 
 	static string Md5( byte[] data ) => Convert.ToHexString( MD5.HashData( data ) ).ToLowerInvariant();
 
-	// E2
 	[Fact]
 	public void AuthenticationOkGivesConnectingOkReadyAndUniqueIds(){
 		using var server = new EdenServerFixture();
@@ -133,7 +132,7 @@ public class EdenClientTests
 		}
 	}
 
-	// G15: as the debugger does, a query on each OnReady; after a restart its reply comes again
+	// As the debugger does, a query on each OnReady; after a restart its reply comes again
 	[Fact]
 	public void CommandConnectionReconnectsAfterTheServerRestarts(){
 		using var server = new EdenServerFixture();
@@ -144,7 +143,6 @@ public class EdenClientTests
 		eve.Frame( 1010001 );
 	}
 
-	// E3
 	[Fact]
 	public void RelationIsSetOnReadySoRepliesReachTheMonitor(){
 		using var server = new EdenServerFixture();
@@ -182,7 +180,6 @@ public class EdenClientTests
 		Assert.Equal( text, b.Frame( 1010022 ).GetAsString() );
 	}
 
-	// E4
 	[Fact]
 	public void DownloadConfigurationWritesTheServersDb(){
 		var db = new byte[150000];
@@ -215,7 +212,6 @@ public class EdenClientTests
 		Assert.DoesNotContain( eve.Frames, f => f.GetParameterID() == 1010006 && f.GetTypeValue() == (byte)syvelinEValue.BinaryData );
 	}
 
-	// E5
 	[Fact]
 	public void UploadConfigurationSendsTheFileInBlocksAndChangesTheDb(){
 		var data = new byte[2500];

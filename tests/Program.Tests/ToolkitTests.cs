@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using EState = syvelinSelectionManager.EState;
 
-// T1-T9: the run-time GUI toolkit in the UnityEngine stand-in's host loop, driven by its mouse and touch input.
+// The run-time GUI toolkit in the UnityEngine stand-in's host loop, driven by its mouse and touch input.
 public class ToolkitTests
 {
 	// A 40x20 PNG.
