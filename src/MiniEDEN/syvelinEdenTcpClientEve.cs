@@ -723,7 +723,7 @@ namespace eve
         {
             o_bInterpretFrame = true;
             bool bRv = false;
-            if (oFrame.GetFrameScope() != (byte)syvelinEProtocolDataFrameScope.Response)
+            if (!oFrame.IsScope(syvelinEProtocolDataFrameScope.Response))
             {
                 o_bInterpretFrame = false;
                 return bRv;
@@ -760,7 +760,7 @@ namespace eve
                         bRv = true;
                         break;
                     }
-                    if (oFrame.GetParameterID() == (uint)syvelinEEveCommand.CmdQueryFileAppendData)
+                    if (oFrame.IsCommand(syvelinEEveCommand.CmdQueryFileAppendData))
                     {
                         m_oUploadConfiguration.ulOffset += Math.Min(m_oUploadConfiguration.ulBlockSize, m_oUploadConfiguration.ulFileSourceSize - m_oUploadConfiguration.ulOffset);
                         m_oUploadConfiguration.fPercentage = ((float)m_oUploadConfiguration.ulOffset) / ((float)m_oUploadConfiguration.ulFileSourceSize);
@@ -818,7 +818,7 @@ namespace eve
             {
                 case (uint)syvelinEEveCommand.CmdQueryDownloadConfiguration:
                 {
-                    if(oFrame.GetFrameScope() == (byte)syvelinEProtocolDataFrameScope.Response)
+                    if(oFrame.IsScope(syvelinEProtocolDataFrameScope.Response))
                     {
                         m_oDownloadConfiguration.strError = "Donwload Data";
                         switch((eve.syvelinEValue)oFrame.GetTypeValue())
@@ -912,7 +912,7 @@ namespace eve
                 }
                 case (uint)syvelinEEveCommand.CmdQueryDbMd5:
                 {
-                    if (oFrame.GetFrameScope() == (byte)syvelinEProtocolDataFrameScope.Response)
+                    if (oFrame.IsScope(syvelinEProtocolDataFrameScope.Response))
                     {
                         m_oDownloadConfiguration.strError = "Save Server MD5";
                         m_oDownloadConfiguration.strServerMd5 = oFrame.GetAsString();
